@@ -66,7 +66,7 @@ namespace Telerik.SharePoint
         {
             // One subfolder per culture under Localization; each folder name must be a valid
             // culture name, otherwise CultureInfo throws.
-            string rootResourcesFolder = this.Page.Server.MapPath(EditorTools.GetVirtualResourceFolder()) +
+            string rootResourcesFolder = this.Page.Server.MapPath(this.WebPart.ContentEditor.VirtualResourceFolder) +
                 @"RadControls\Editor\Localization";
 
             string[] langFolders = Directory.GetDirectories(rootResourcesFolder);

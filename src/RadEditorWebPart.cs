@@ -175,7 +175,7 @@ namespace Telerik.SharePoint
         }
 
         /// <summary>
-        /// Overrides the function to return both the standard Web Part ToolPart and the Content Editor ToolPart
+        /// Overrides the function to return the standard Web Part ToolPart, the Content Editor ToolPart and the Language ToolPart
         /// </summary>
         /// <returns></returns>
         public override ToolPart[] GetToolParts()
@@ -183,6 +183,7 @@ namespace Telerik.SharePoint
             ArrayList ToolPartList = new ArrayList();
             ToolPartList.Add(new WebPartToolPart());
             ToolPartList.Add(new RadEditorToolPart(ContentEditor.VirtualResourceFolder));
+            ToolPartList.Add(new LanguageToolPart());
             return (ToolPart[])ToolPartList.ToArray(typeof(ToolPart));
         }
     }
