@@ -29,7 +29,7 @@ namespace Example
 	/// <summary>
 	/// A request handed to ASP.NET, with its body, and the response it writes.
 	/// </summary>
-	internal class WorkerRequest : SimpleWorkerRequest
+	public class WorkerRequest : SimpleWorkerRequest
 	{
 		private readonly string _page;
 		private readonly string _verb;
@@ -40,7 +40,7 @@ namespace Example
 		internal readonly Response Response = new Response();
 		internal readonly System.Threading.ManualResetEvent Ended = new System.Threading.ManualResetEvent(false);
 
-		internal WorkerRequest(string page, string query, string verb, string host, string contentType, byte[] body)
+		public WorkerRequest(string page, string query, string verb, string host, string contentType, byte[] body)
 			: base(page, query, TextWriter.Null)
 		{
 			_page = page;

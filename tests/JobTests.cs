@@ -45,10 +45,11 @@ namespace Tests
 		public void WebPartEditSavesTheEditorsHtml()
 		{
 			string page = Browser.Get(EditPage).Text;
-			Assert.Contains("&lt;b&gt;web part&lt;/b&gt;", page);
+			Assert.Contains("<textarea id=\"ContentPart_ctl00_contentHiddenTextarea\"", page);
 			Example.Response ok = Browser.Post(EditPage, page, "ContentToolPane$ToolPart1", "%3Cp%3EEdited 100%25%3C/p%3E", "ToolPane$OK", "OK");
 			Assert.Equal(302, ok.Status);
 			Assert.Contains("<p>Edited 100%</p>", Browser.Get("/WebPart.aspx").Text);
+			Assert.Contains("&lt;p&gt;Edited 100%&lt;/p&gt;</textarea>", Browser.Get(EditPage).Text);
 		}
 
 		[Fact]
@@ -134,12 +135,11 @@ namespace Tests
 		public void PublishingFieldControlEditsAndShowsTheField()
 		{
 			string page = Browser.Get("/Pages/Default.aspx?ID=1").Text;
-			string editor = EditorName(page, "SummaryField_");
-			Assert.Contains("&lt;p&gt;A summary.&lt;/p&gt;", page);
 			Assert.DoesNotContain("title=\"InsertTable\"", page);
 			Assert.DoesNotContain("title=\"FontName\"", page);
 			Assert.Contains("title=\"LinkManager\"", page);
-			Browser.Post("/Pages/Default.aspx?ID=1", page, editor, "<p>New <u>summary</u></p>", "SaveButton", "Save");
+			Browser.Post("/Pages/Default.aspx?ID=1", page, EditorName(page, "SummaryField_"), "<p>New <u>summary</u></p>", "SaveButton", "Save");
+			Assert.Contains("&lt;p&gt;New &lt;u&gt;summary&lt;/u&gt;&lt;/p&gt;</textarea>", Browser.Get("/Pages/Default.aspx?ID=1").Text);
 			Assert.Matches("<div class=\"ms-rtestate-field\">\\s*<p>New <u>summary</u></p>", Browser.Get("/Pages/Default.aspx?ID=1&Mode=Display").Text);
 		}
 

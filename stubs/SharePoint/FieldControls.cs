@@ -312,7 +312,8 @@ namespace Microsoft.SharePoint.WebControls
 	}
 
 	/// <summary>
-	/// Saves the form: when every field control is valid, their values go into the item.
+	/// Saves the form: a rich text field's Text takes the value its control now holds, and when
+	/// every field control is valid their values go into the item.
 	/// </summary>
 	public class SaveButton : Button
 	{
@@ -324,26 +325,33 @@ namespace Microsoft.SharePoint.WebControls
 		protected override void OnClick(EventArgs e)
 		{
 			base.OnClick(e);
+			ForEachField(Page, delegate(BaseFieldControl field)
+			{
+				RichTextField richText = field as RichTextField;
+				if (richText != null)
+				{
+					richText.Text = Convert.ToString(field.Value);
+				}
+			});
 			Page.Validate();
 			if (!Page.IsValid)
 			{
 				return;
 			}
-			SPListItem item = SPContext.Current.ListItem;
-			Save(Page);
-			item.Update();
+			ForEachField(Page, delegate(BaseFieldControl field) { field.UpdateFieldValueInItem(); });
+			SPContext.Current.ListItem.Update();
 		}
 
-		private static void Save(Control parent)
+		private static void ForEachField(Control parent, Action<BaseFieldControl> action)
 		{
 			foreach (Control control in parent.Controls)
 			{
 				BaseFieldControl field = control as BaseFieldControl;
 				if (field != null && field.ControlMode != SPControlMode.Display)
 				{
-					field.UpdateFieldValueInItem();
+					action(field);
 				}
-				Save(control);
+				ForEachField(control, action);
 			}
 		}
 	}
