@@ -80,6 +80,17 @@ namespace Example
 		public override void SendUnknownResponseHeader(string name, string value) { Response.Headers[name] = value; }
 		public override void SendResponseFromMemory(byte[] data, int length) { _output.Write(data, 0, length); }
 
+		public override void SendResponseFromFile(string filename, long offset, long length)
+		{
+			using (FileStream file = File.OpenRead(filename))
+			{
+				file.Seek(offset, SeekOrigin.Begin);
+				byte[] data = new byte[length < 0 ? file.Length - offset : length];
+				file.Read(data, 0, data.Length);
+				_output.Write(data, 0, data.Length);
+			}
+		}
+
 		public override void EndOfRequest()
 		{
 			Response.Body = _output.ToArray();

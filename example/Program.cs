@@ -42,8 +42,10 @@ namespace Example
 				}
 				catch (Exception e)
 				{
-					Console.WriteLine(e);
-					context.Response.StatusCode = 500;
+					// A browser that left before the answer came, or a failed request.
+					Console.WriteLine(e.Message);
+					context.Response.Abort();
+					continue;
 				}
 				context.Response.Close();
 			}
