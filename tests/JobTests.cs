@@ -87,15 +87,10 @@ namespace Tests
 		[Fact]
 		public void AccessibilityFeatureSwitchesTheFiles()
 		{
-			Browser.Feature("src/Features/RadEditorAccessible/Feature.xml", "Activate");
-			try
+			Browser.WithFeature("src/Features/RadEditorAccessible/Feature.xml", delegate
 			{
 				Assert.Contains("title=\"AccessibleTools\"", Browser.Get(EditPage).Text);
-			}
-			finally
-			{
-				Browser.Feature("src/Features/RadEditorAccessible/Feature.xml", "Deactivate");
-			}
+			});
 			Assert.DoesNotContain("title=\"AccessibleTools\"", Browser.Get(EditPage).Text);
 		}
 
@@ -115,8 +110,7 @@ namespace Tests
 		{
 			const string Feature = "src/Features/RadHtmlField/Feature.xml";
 			Assert.DoesNotContain("display:none", Regex.Match(Browser.Get("/Pages/Default.aspx?ID=1").Text, "<div id=\"originalEditorContainer\"[^>]*>").Value);
-			Browser.Feature(Feature, "Activate");
-			try
+			Browser.WithFeature(Feature, delegate
 			{
 				string page = Browser.Get("/Pages/Default.aspx?ID=1").Text;
 				Assert.Contains("<div id=\"originalEditorContainer\" style=\"display:none\">", page);
@@ -124,11 +118,7 @@ namespace Tests
 				Assert.Contains("name=\"RichHtmlField$hiddenStorage\"", page);
 				Browser.Post("/Pages/Default.aspx?ID=1", page, "RichHtmlField$hiddenStorage", "<p>Changed page</p>", "SaveButton", "Save");
 				Assert.Contains("<p>Changed page</p>", Browser.Get("/Pages/Default.aspx?ID=1&Mode=Display").Text);
-			}
-			finally
-			{
-				Browser.Feature(Feature, "Deactivate");
-			}
+			});
 		}
 
 		[Fact]
@@ -147,8 +137,7 @@ namespace Tests
 		public void ListRichTextFieldUsesTheEditor()
 		{
 			Assert.DoesNotContain("RadTextField", Browser.Get("/Notes/EditForm.aspx?ID=1").Text);
-			Browser.Feature(ListFeature, "Activate");
-			try
+			Browser.WithFeature(ListFeature, delegate
 			{
 				string page = Browser.Get("/Notes/EditForm.aspx?ID=1").Text;
 				Assert.Contains("<span id=\"BodyField_originalEditorContainer\" style=\"display:none;\">", page);
@@ -157,11 +146,7 @@ namespace Tests
 				Browser.Post("/Notes/EditForm.aspx?ID=1", page, "BodyField$TextField", "<p>Edited note</p>", "SaveButton", "Save");
 				Assert.Contains("<p>Edited note</p>", Browser.Get("/Notes/EditForm.aspx?ID=1&Mode=Display").Text);
 				Assert.Matches("<textarea id=\"EntriesField_RadTextField_contentHiddenTextarea\"[^>]*></textarea>", Browser.Get("/Log/EditForm.aspx?ID=1").Text);
-			}
-			finally
-			{
-				Browser.Feature(ListFeature, "Deactivate");
-			}
+			});
 		}
 
 		[Fact]

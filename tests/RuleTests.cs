@@ -30,12 +30,12 @@ namespace Tests
 			Page = new Page();
 		}
 
-		public void Init()
+		public void RunInit()
 		{
 			OnInit(EventArgs.Empty);
 		}
 
-		public void PreRender()
+		public void RunPreRender()
 		{
 			ControlPreRender();
 		}
@@ -176,8 +176,8 @@ namespace Tests
 				File.WriteAllText(HttpContext.Current.Server.MapPath("~/broken.xml"), "<c><property");
 				TestEditor editor = new TestEditor();
 				editor.ConfigFile = "~/rules.xml";
-				editor.Init();
-				editor.PreRender();
+				editor.RunInit();
+				editor.RunPreRender();
 				string read = editor.RuntimeSkin + " " + editor.UseSharedToolbar + " " + editor.Width + " " + editor.ToolbarMode + " " + editor.ContentFilters + " " + editor.EditModes
 					+ " " + editor.ImageManager.MaxUploadFileSize + " " + editor.SPOptions.DisplayNotFoundLibraries + "|" + string.Join(",", editor.ImageManager.ViewPaths)
 					+ "|" + string.Join(",", editor.ImageManager.UploadPaths) + "|" + string.Join(",", editor.DocumentManager.ViewPaths, 0, 2);
@@ -224,10 +224,10 @@ namespace Tests
 				editor.AllowExternalUrls = false;
 				editor.EditorBackgroundColor = Color.Red;
 				editor.OnClientLoad = "My\"Load";
-				editor.Init();
+				editor.RunInit();
 				Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 				object parameters = typeof(SPRadEditor).GetMethod("GetClientParametersScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(editor, null);
-				editor.PreRender();
+				editor.RunPreRender();
 				return string.Join(",", editor.CssFiles.ToArray()) + "\n" + parameters + editor.OnClientLoad;
 			});
 			Assert.StartsWith("/_layouts/1031/styles/HtmlEditorStyles.css\n", script);
@@ -292,8 +292,7 @@ namespace Tests
 		public void ListFieldEditorSizesAndTrimsByField()
 		{
 			const string Feature = "src/RadEditorFeature/Feature.xml";
-			Browser.Feature(Feature, "Activate");
-			try
+			Browser.WithFeature(Feature, delegate
 			{
 				string log = Browser.Get("/Log/EditForm.aspx?ID=1").Text;
 				Assert.Matches("<div id=\"EntriesField_RadTextField\" [^>]*style=\"display:inline-block;width:700px;\"", log);
@@ -302,11 +301,7 @@ namespace Tests
 				Assert.Contains("\"editModes\":5", log);
 				Assert.Contains("Telerik_SP_RichTextSubmit(editor,'EntriesField_TextField')", log);
 				Assert.Contains("title=\"EnhancedTools\"", Browser.Get("/Notes/EditForm.aspx?ID=1").Text);
-			}
-			finally
-			{
-				Browser.Feature(Feature, "Deactivate");
-			}
+			});
 		}
 
 		[Fact]

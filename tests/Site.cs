@@ -126,6 +126,22 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// Runs <paramref name="test"/> with a feature activated on the features page.
+		/// </summary>
+		public static void WithFeature(string manifest, Action test)
+		{
+			Feature(manifest, "Activate");
+			try
+			{
+				test();
+			}
+			finally
+			{
+				Feature(manifest, "Deactivate");
+			}
+		}
+
+		/// <summary>
 		/// Presses a button of a feature on the features page.
 		/// </summary>
 		public static string Feature(string manifest, string action)

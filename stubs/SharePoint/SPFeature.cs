@@ -19,7 +19,6 @@ namespace Microsoft.SharePoint
 	public class SPFeatureDefinition
 	{
 		public Guid Id { get; internal set; }
-		public string DisplayName { get; internal set; }
 		public SPFeatureScope Scope { get; internal set; }
 		public string RootDirectory { get; internal set; }
 		public string ReceiverAssembly { get; internal set; }
@@ -65,7 +64,6 @@ namespace Microsoft.SharePoint
 			XmlElement root = manifest.DocumentElement;
 			SPFeatureDefinition definition = new SPFeatureDefinition();
 			definition.Id = new Guid(root.GetAttribute("Id"));
-			definition.DisplayName = root.GetAttribute("Title");
 			definition.Scope = (SPFeatureScope)Enum.Parse(typeof(SPFeatureScope), root.GetAttribute("Scope"));
 			definition.ReceiverAssembly = root.GetAttribute("ReceiverAssembly");
 			definition.ReceiverClass = root.GetAttribute("ReceiverClass");
@@ -115,11 +113,6 @@ namespace Microsoft.SharePoint
 	public class SPFeatureCollection
 	{
 		private readonly Dictionary<Guid, SPFeature> _features = new Dictionary<Guid, SPFeature>();
-
-		public int Count
-		{
-			get { return _features.Count; }
-		}
 
 		/// <summary>
 		/// The activated feature, or null when it is not active here.

@@ -109,11 +109,6 @@ namespace Microsoft.SharePoint
 			_owner = owner;
 		}
 
-		public int Count
-		{
-			get { return _folders.Count; }
-		}
-
 		/// <summary>
 		/// Creates a folder, given its name or its server-relative URL in this folder.
 		/// </summary>

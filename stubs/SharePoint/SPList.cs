@@ -50,7 +50,7 @@ namespace Microsoft.SharePoint
 			EffectiveBasePermissions = SPBasePermissions.FullMask;
 			RootFolder = new SPFolder(web, this, web.RootFolder, title, true);
 			_fields = new SPFieldCollection(this);
-			_items = new SPListItemCollection(this);
+			_items = new SPListItemCollection();
 		}
 
 		public Guid ID { get; private set; }
@@ -186,11 +186,9 @@ namespace Microsoft.SharePoint
 		public SPField(SPFieldCollection fields, string fieldName)
 		{
 			InternalName = fieldName;
-			Title = fieldName;
 		}
 
 		public string InternalName { get; private set; }
-		public string Title { get; set; }
 		public bool Required { get; set; }
 
 		/// <summary>
@@ -254,14 +252,12 @@ namespace Microsoft.SharePoint
 		private readonly Hashtable _values = new Hashtable();
 		private readonly Hashtable _saved = new Hashtable();
 
-		internal SPListItem(SPList list, int id)
+		internal SPListItem(int id)
 		{
-			ParentList = list;
 			ID = id;
 		}
 
 		public int ID { get; private set; }
-		public SPList ParentList { get; private set; }
 
 		/// <summary>
 		/// The value of a field: the one last saved by Update, or the one set since.
@@ -282,24 +278,13 @@ namespace Microsoft.SharePoint
 		}
 	}
 
-	public class SPListItemCollection : IEnumerable
+	public class SPListItemCollection
 	{
-		private readonly SPList _list;
 		private readonly List<SPListItem> _items = new List<SPListItem>();
-
-		internal SPListItemCollection(SPList list)
-		{
-			_list = list;
-		}
-
-		public int Count
-		{
-			get { return _items.Count; }
-		}
 
 		public SPListItem Add()
 		{
-			SPListItem item = new SPListItem(_list, _items.Count + 1);
+			SPListItem item = new SPListItem(_items.Count + 1);
 			_items.Add(item);
 			return item;
 		}
@@ -307,11 +292,6 @@ namespace Microsoft.SharePoint
 		internal SPListItem Find(int id)
 		{
 			return _items.Find(delegate(SPListItem i) { return i.ID == id; });
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return _items.GetEnumerator();
 		}
 	}
 }

@@ -170,23 +170,13 @@ namespace Microsoft.SharePoint
 		}
 	}
 
-	public class SPWebCollection : IEnumerable
+	public class SPWebCollection
 	{
 		private readonly SPWeb _parent;
 
 		internal SPWebCollection(SPWeb parent)
 		{
 			_parent = parent;
-		}
-
-		private List<SPWeb> Children
-		{
-			get { return _parent.Site.Data.Webs.FindAll(delegate(SPWeb w) { return w.ParentWeb == _parent; }); }
-		}
-
-		public int Count
-		{
-			get { return Children.Count; }
 		}
 
 		/// <summary>
@@ -197,11 +187,6 @@ namespace Microsoft.SharePoint
 			SPWeb web = new SPWeb(_parent.Site, _parent, Urls.Combine(_parent.ServerRelativeUrl, strWebUrl));
 			_parent.Site.Data.Webs.Add(web);
 			return web;
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return Children.GetEnumerator();
 		}
 	}
 

@@ -102,7 +102,7 @@ namespace Microsoft.SharePoint.WebPartPages
 		/// <summary>
 		/// Keeps the stored properties as they are now.
 		/// </summary>
-		public void SaveProperties()
+		internal void SaveProperties()
 		{
 			Dictionary<string, object> values = new Dictionary<string, object>();
 			foreach (PropertyInfo property in StoredProperties)
