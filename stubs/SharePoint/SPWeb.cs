@@ -16,8 +16,7 @@ namespace Microsoft.SharePoint
 		/// </summary>
 		internal static string Normalize(string url)
 		{
-			url = "/" + url.Trim('/');
-			return url;
+			return "/" + url.Trim('/');
 		}
 
 		internal static string Combine(string parent, string name)
