@@ -21,7 +21,7 @@ namespace Example
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
 			listener.Start();
-			Console.WriteLine("Serving the example on http://127.0.0.1:{0}/", port);
+			Console.WriteLine("Serving the example on http://127.0.0.1:{0}/Default.aspx", port);
 			while (true)
 			{
 				HttpListenerContext context = listener.GetContext();

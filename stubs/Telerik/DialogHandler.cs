@@ -117,7 +117,7 @@ namespace Telerik.Web.UI.FileExplorer
 
 		private string CurrentPath
 		{
-			get { return Request["path"] ?? (_provider.ViewPaths.Length > 0 ? _provider.ViewPaths[0] : string.Empty); }
+			get { return Request["path"] ?? (_provider.ViewPaths.Length > 0 ? _provider.ViewPaths[0].TrimEnd('/') + "/" : string.Empty); }
 		}
 
 		/// <summary>
@@ -166,7 +166,8 @@ namespace Telerik.Web.UI.FileExplorer
 					}
 					break;
 				case "newfolder":
-					_message = _provider.CheckWritePermissions(path) ? _provider.CreateDirectory(path, Request.Form["name"]) : "NoPermissionsToCreateFolder";
+					string name = Request.Form["name"];
+					_message = string.IsNullOrWhiteSpace(name) ? "EmptyFolderName" : _provider.CheckWritePermissions(path) ? _provider.CreateDirectory(path, name) : "NoPermissionsToCreateFolder";
 					break;
 				case "delete":
 					if (!_provider.CheckDeletePermissions(item.EndsWith("/") ? item : _provider.GetPath(item)))
