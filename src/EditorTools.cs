@@ -139,7 +139,7 @@ namespace Telerik.SharePoint
         {
             string patternTags = "object|script|embed|iframe";
             MatchEvaluator evaluator = new MatchEvaluator(EncodeMatch);
-            string result = Regex.Replace(html, string.Format("<({0})[^>]*>[\\s\\S]*</\\1>", patternTags), evaluator, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ECMAScript);
+            string result = Regex.Replace(html, string.Format("<({0})[^>]*>[\\s\\S]*?</\\1>", patternTags), evaluator, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ECMAScript);
             result = Regex.Replace(result, string.Format("<({0})[^>]*\\/?>", patternTags), evaluator, RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.ECMAScript);
             return result;
         }

@@ -474,21 +474,27 @@ namespace Telerik.SharePoint
             // FIX: Need to set this flag to prevent AccessDeniedException.
             bool isCatchingExceptionsOnLoad = SPContext.Current.Site.CatchAccessDeniedException;
             // Access-denied handling is switched off only while the document libraries are
-            // enumerated. The previous value is put back after the loop so the rest of the request
-            // keeps the site's setting.
+            // enumerated. The previous value is put back after the loop, even when it throws, so
+            // the rest of the request keeps the site's setting.
             SPContext.Current.Site.CatchAccessDeniedException = false; // FIX: Need to set this flag to prevent AccessDeniedException.
 
-            // Only document libraries whose root folder is not a system folder are offered, by
-            // server-relative URL.
-            SPListCollection listCollection = EditorTools.RetrieveDocumentLibraries(SPContext.Current.Web);
-            foreach (SPList list in listCollection)
+            try
             {
-                if (EditorTools.IsNotSystemFolder(list.RootFolder))
+                // Only document libraries whose root folder is not a system folder are offered, by
+                // server-relative URL.
+                SPListCollection listCollection = EditorTools.RetrieveDocumentLibraries(SPContext.Current.Web);
+                foreach (SPList list in listCollection)
                 {
-                    paths.Add(list.RootFolder.ServerRelativeUrl);
+                    if (EditorTools.IsNotSystemFolder(list.RootFolder))
+                    {
+                        paths.Add(list.RootFolder.ServerRelativeUrl);
+                    }
                 }
             }
-            SPContext.Current.Site.CatchAccessDeniedException = isCatchingExceptionsOnLoad; // FIX: Need to set this flag to prevent AccessDeniedException.
+            finally
+            {
+                SPContext.Current.Site.CatchAccessDeniedException = isCatchingExceptionsOnLoad; // FIX: Need to set this flag to prevent AccessDeniedException.
+            }
 
             string[] pathStrings = (string[])paths.ToArray(typeof(string));
             SetPathsForCollection(ImageManager, pathStrings);

@@ -59,7 +59,7 @@ namespace Telerik.SharePoint
                 SPControl.SetContextSite(context, site);
             }
 
-            if (webId != null)
+            if (webId != null || webUrl != null)
             {
                 SPWeb web = null;
                 Guid guid = GetCurrentWebGuidById(webId);
@@ -128,13 +128,20 @@ namespace Telerik.SharePoint
 
         void IDisposable.Dispose()
         {
-            DisposeSPObjects();
+            DisposeSPObjects(true);
         }
 
         #endregion
 
-        private void DisposeSPObjects()
+        private void DisposeSPObjects(bool disposing)
         {
+            // The site and web may be the ones SharePoint keeps for the request, so the finalizer
+            // leaves them alone; only an explicit Dispose releases them.
+            if (!disposing)
+            {
+                return;
+            }
+
             if (_contextWeb != null)
             {
                 _contextWeb.Dispose();
@@ -148,7 +155,7 @@ namespace Telerik.SharePoint
 
         ~SharePointContext()
         {
-            DisposeSPObjects();
+            DisposeSPObjects(false);
         }
     }
 }

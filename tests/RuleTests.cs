@@ -247,6 +247,7 @@ namespace Tests
 			Assert.DoesNotContain("<embed", escaped);
 			Assert.StartsWith("<p>a</p><pre style=\"display:none\" id=\"RadEditorEncodedTag\">", escaped);
 			Assert.Equal(Html, EditorTools.UnEscapeSpecialTags(escaped));
+			Assert.Contains("</pre><p>between</p><pre", EditorTools.EscapeSpecialTags("<script>a();</script><p>between</p><script>b();</script>"));
 			Assert.Equal(escaped + "|" + Html + "|" + Html, Run(html =>
 			{
 				Request("/Pages/Default.aspx?ID=1");
@@ -270,6 +271,8 @@ namespace Tests
 			string invalid = Browser.Post(Url, page, editor, header + "<p>ok</p><iframe src=\"x\"></iframe>", "SaveButton", "Save").Text;
 			Assert.Contains("This field does not allow script, iframe, object, embed or form tags. FieldControlsValidationClickAutoCorrect", invalid);
 			Assert.Contains("RadEditorCorrect(\"SummaryField_ctl02\",\"" + HttpUtility.JavaScriptStringEncode(header + "<p>ok</p>") + "\")", invalid);
+			string before = Browser.Post(Url, page, editor, "<div><iframe src=\"x\"></iframe></div>" + header + "<p>ok</p>", "SaveButton", "Save").Text;
+			Assert.Contains("RadEditorCorrect(\"SummaryField_ctl02\",\"" + HttpUtility.JavaScriptStringEncode(header + "<div></div><p>ok</p>") + "\")", before);
 			string empty = Browser.Post(Url, page, editor, string.Empty, "SaveButton", "Save").Text;
 			Assert.Contains("<span class=\"ms-formvalidation\">FieldControlsValidationRequiredContent</span>", empty);
 			Assert.DoesNotContain("RadEditorCorrect(\"", empty);

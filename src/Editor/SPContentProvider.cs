@@ -60,7 +60,8 @@ namespace Telerik.SharePoint.Editor
         public override string GetFileName(string url)
         {
 
-                return GetSPFileFromPath(url).Name;
+                SPFile file = GetSPFileFromPath(url);
+                return file == null ? string.Empty : file.Name;
         }
 
         /// <summary>
@@ -78,7 +79,7 @@ namespace Telerik.SharePoint.Editor
         public override Stream GetFile(string url)
         {
             SPFile file = GetSPFileFromPath(url);
-            if (!file.Exists) { return null; }
+            if (file == null || !file.Exists) { return null; }
             
                 return new MemoryStream(file.OpenBinary());
         }
@@ -403,6 +404,7 @@ namespace Telerik.SharePoint.Editor
                     }
                     else
                     {
+                        web.Dispose();
                         return null;
                     }
                     site.Dispose();
@@ -425,6 +427,8 @@ namespace Telerik.SharePoint.Editor
             catch (Exception)
             {
                 result = null;
+                if (web != null)
+                    web.Dispose();
             }
 
 
@@ -477,18 +481,24 @@ namespace Telerik.SharePoint.Editor
 
             try
             {
-                SPFile file = folder.Files[name];
-                file.CheckOut();
-                file.SaveBinary(content);
-                file.CheckIn("updated by RadEditor");
-            }
-            catch (ArgumentException)
-            {
-                folder.Files.Add(name, content);
-            }
+                try
+                {
+                    SPFile file = folder.Files[name];
+                    file.CheckOut();
+                    file.SaveBinary(content);
+                    file.CheckIn("updated by RadEditor");
+                }
+                catch (ArgumentException)
+                {
+                    folder.Files.Add(name, content);
+                }
 
-            PublishFileChanges(folder, name);
-            web.Dispose();
+                PublishFileChanges(folder, name);
+            }
+            finally
+            {
+                web.Dispose();
+            }
         }
 
         /// <summary>

@@ -545,8 +545,8 @@ namespace Telerik.SharePoint.FieldEditor
                 // The header is kept in a field so AddReusableContentHeader can put it back after
                 // validation; this makes the order matter, since a second call on the same
                 // instance overwrites it.
-                reusableContentHeader = inputHtml.Substring(0, indexOfStorageIdSectionSuffix);
-                return inputHtml.Substring(indexOfStorageIdSectionSuffix);
+                reusableContentHeader = inputHtml.Substring(indexOfStorageIdSection, indexOfStorageIdSectionSuffix - indexOfStorageIdSection);
+                return inputHtml.Remove(indexOfStorageIdSection, indexOfStorageIdSectionSuffix - indexOfStorageIdSection);
             }
             // no ID section; treat whole thing as content
             reusableContentHeader = string.Empty;
@@ -559,7 +559,7 @@ namespace Telerik.SharePoint.FieldEditor
         /// <param name="storageHtml">HTML in storage format.</param>
         /// <param name="storageIdSectionIndex">Position of the start of the storage ID section, or -1 if none exists.</param>
         /// <param name="storageIdSectionSuffixIndex">
-        /// Position of the first closing div tag when an ID section exists, or -1 if there is no ID section.
+        /// Position just after the ID section's closing div tag when an ID section exists, or -1 if there is no ID section.
         /// </param>
         private static void GetStorageIdSectionIndexes(string storageHtml, out int storageIdSectionIndex, out int storageIdSectionSuffixIndex)
         {
@@ -573,10 +573,13 @@ namespace Telerik.SharePoint.FieldEditor
             storageIdSectionIndex = storageHtml.IndexOf("<div id=\"__publishingReusableFragmentIdSection\">", StringComparison.Ordinal);
             if (storageIdSectionIndex >= 0)
             {
-                // Only the first closing div after the start of the document is found, not the one
-                // after the ID section, so the header is everything up to that first close tag and
-                // the tag itself is left at the front of the remaining content.
-                storageIdSectionSuffixIndex = storageHtml.IndexOf("</div>", StringComparison.Ordinal);
+                // The section ends at the first closing div after its start; the header takes the
+                // section with that close tag and nothing before it.
+                storageIdSectionSuffixIndex = storageHtml.IndexOf("</div>", storageIdSectionIndex, StringComparison.Ordinal);
+                if (storageIdSectionSuffixIndex >= 0)
+                {
+                    storageIdSectionSuffixIndex += "</div>".Length;
+                }
                 return;
             }
 

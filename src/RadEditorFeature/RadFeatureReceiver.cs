@@ -17,8 +17,8 @@ namespace Telerik.SharePoint.RadEditorFeature
         /// </summary>
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
-            // Any failure, such as a missing source file or no write access, is swallowed, so
-            // activation still succeeds without the template in place.
+            // A failure, such as a missing source file or no write access, is passed on, so
+            // activation fails rather than going on without the template in place.
             try
             {
                 string vpath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
@@ -32,6 +32,7 @@ namespace Telerik.SharePoint.RadEditorFeature
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -138,8 +138,8 @@ namespace Microsoft.SharePoint
 				throw new SPException("The feature " + featureId + " is already activated.");
 			}
 			SPFeature feature = new SPFeature(featureId);
-			_features[featureId] = feature;
 			definition.Raise(feature, delegate(SPFeatureReceiver receiver, SPFeatureReceiverProperties properties) { receiver.FeatureActivated(properties); });
+			_features[featureId] = feature;
 			return feature;
 		}
 
