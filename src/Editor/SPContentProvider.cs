@@ -70,7 +70,6 @@ namespace Telerik.SharePoint.Editor
         /// </summary>
         public override string GetPath(string url)
         {
-            string fullPath = url;
             url = url.TrimEnd('/');
             string parentPath = url.Substring(0, url.LastIndexOf("/") + 1);
             return parentPath;
@@ -104,10 +103,9 @@ namespace Telerik.SharePoint.Editor
 
         private string StoreFileInternal(Stream inputStream, string path, string name)
         {
-            Stream stream = inputStream;
-            byte[] content = new byte[stream.Length];
-            stream.Read(content, 0, (int)stream.Length);
-            stream.Close();
+            byte[] content = new byte[inputStream.Length];
+            inputStream.Read(content, 0, (int)inputStream.Length);
+            inputStream.Close();
 
             // Everything after the last "/" of path is dropped to find the target folder, and the
             // file is stored under the name argument.
@@ -177,7 +175,7 @@ namespace Telerik.SharePoint.Editor
             bool result = true;
             if (folder != null)
             {
-                if ((GetPermissions(folder) & permToCheck) == (PathPermissions)0)
+                if ((GetPermissions(folder) & permToCheck) == 0)
                 {
                     result = false;
                 }
