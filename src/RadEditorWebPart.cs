@@ -112,9 +112,9 @@ namespace Telerik.SharePoint
             try
             {
                 //Add the conditional script manager since we might want to use ajax
-                ScriptManagerConditional exportManager = new ScriptManagerConditional();
-                exportManager.ID = "EditorScriptManager";
-                Controls.Add(exportManager);
+                ScriptManagerConditional scriptManager = new ScriptManagerConditional();
+                scriptManager.ID = "EditorScriptManager";
+                Controls.Add(scriptManager);
 
                 LiteralContent.ID = "literal" + this.UniqueID;
                 Controls.Add(LiteralContent);

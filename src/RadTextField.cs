@@ -186,8 +186,8 @@ namespace Telerik.SharePoint
 
         private TextBox FindHtmlTextBox(Control templateContainer)
         {
-            Control temp = templateContainer.FindControl("originalEditorContainer");
-            if (temp == null)
+            Control textBoxContainer = templateContainer.FindControl("originalEditorContainer");
+            if (textBoxContainer == null)
             {
                 // Without a named container, children are searched from last to first, so the last
                 // child holding a TextField wins.
@@ -195,13 +195,13 @@ namespace Telerik.SharePoint
                 {
                     if (templateContainer.Controls[i].FindControl("TextField") != null)
                     {
-                        temp = templateContainer.Controls[i];
+                        textBoxContainer = templateContainer.Controls[i];
                         break;
                     }
                 }
             }
 
-            return (TextBox)temp.FindControl("TextField");
+            return (TextBox)textBoxContainer.FindControl("TextField");
         }
 
         private void RegisterSubmitScript()

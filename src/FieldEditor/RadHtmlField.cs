@@ -672,7 +672,7 @@ namespace Telerik.SharePoint.FieldEditor
                 // On submit the editor converts its content to storage format once; the
                 // spSubmitExecuted flag stops the conversion running again if submit fires more
                 // than once.
-                string reusableFis = "\r\n" +
+                string submitScript = "\r\n" +
                 "if (Sys)\r\n" +
                 "{\r\n" +
                 "\tSys.Application.add_load(function()\r\n" +
@@ -696,7 +696,7 @@ namespace Telerik.SharePoint.FieldEditor
 
                 // The key includes the editor's client ID so each field instance registers its own
                 // submit handler.
-                Page.ClientScript.RegisterStartupScript(Page.GetType(), "reusableFis" + radEditorControl.ClientID, reusableFis, true);
+                Page.ClientScript.RegisterStartupScript(Page.GetType(), "reusableFis" + radEditorControl.ClientID, submitScript, true);
 
 
                 radEditorControl.AllowExternalUrls = this.AllowExternalUrls;
@@ -707,8 +707,7 @@ namespace Telerik.SharePoint.FieldEditor
                 {
                     radEditorControl.CssClass = this.CssClass;
                 }
-                Unit width = this.DisplayWidth;
-                if (!width.IsEmpty)
+                if (!this.DisplayWidth.IsEmpty)
                 {
                     radEditorControl.Width = this.DisplayWidth;
                 }
