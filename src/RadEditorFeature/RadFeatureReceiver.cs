@@ -19,21 +19,14 @@ namespace Telerik.SharePoint.RadEditorFeature
         {
             // A failure, such as a missing source file or no write access, is passed on, so
             // activation fails rather than going on without the template in place.
-            try
-            {
-                string vpath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
-                string strServerControlTemplatePath =	vpath 
-                                                        + @"\Microsoft Shared\" 
-                                                        + @"web server extensions\12\TEMPLATE\CONTROLTEMPLATES";
-                string strPath = properties.Definition.RootDirectory;
+            string vpath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+            string strServerControlTemplatePath =	vpath 
+                                                    + @"\Microsoft Shared\" 
+                                                    + @"web server extensions\12\TEMPLATE\CONTROLTEMPLATES";
+            string strPath = properties.Definition.RootDirectory;
 
-                //Copy the list editor control
-                File.Copy(strPath + @"\RadEditorList.ascx", strServerControlTemplatePath + @"\RadEditorList.ascx", true);
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            //Copy the list editor control
+            File.Copy(strPath + @"\RadEditorList.ascx", strServerControlTemplatePath + @"\RadEditorList.ascx", true);
         }
 
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
